@@ -1,0 +1,6 @@
+public interface IScheduler
+{
+	bool loadDLLs();
+	string getSelectedDLL();
+	void addDLL(string DLLToAdd);
+}
