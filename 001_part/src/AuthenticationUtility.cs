@@ -16,7 +16,7 @@ using System.Security.Cryptography;
 public class AuthenticationUtility:System.Web.UI.UserControl
 {
     const string XML_NODE_LIST = "configuration/system.web/authentication/forms";
-	const string CONFIG_FILE = "E:\\inetpub\\wwwroot\\authentication\\Web.Config";
+	const string CONFIG_FILE = "authentication/Web.Config";
 
     private byte[] getMD5Hash(byte[] data)
     {

@@ -18,7 +18,7 @@ public class DatabaseManager
 
 	private string getDLLName(string DLLFileNameWithPath)
 	{
-		Regex r=new Regex(@"\\");
+		Regex r=new Regex(@"[\\/]");
 		string[] arr=r.Split(DLLFileNameWithPath);
 		return arr[arr.Length-1];
 
@@ -70,7 +70,7 @@ public class DatabaseManager
 			if (executeSQL(stmt, values)!=null) bStatus=true;
 
 			stmt="Delete from OutstandingWork where ApplicationName like ?";
-			if (executeSQL(stmt, "*" + DLLName)!=null) bStatus=true; else bStatus=false;
+			if (executeSQL(stmt, "%" + DLLName)!=null) bStatus=true; else bStatus=false;
 			logTimeStamp ("SQLStatement is " + stmt);
 			logTimeStamp ("bool is " + bStatus);
 		}
@@ -102,7 +102,7 @@ public class DatabaseManager
 	{
 		try
 		{
-			string strConnection = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=E:\\inetpub\\wwwroot\\csahwebservice\\db3.mdb";
+			string strConnection = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=csahwebservice/db3.mdb";
 			OleDbConnection oleDBConnection = new OleDbConnection(strConnection);
 			return oleDBConnection;
 		}

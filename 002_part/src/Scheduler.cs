@@ -5,7 +5,7 @@ using System.Data;
 public class Scheduler :IScheduler
 {
 	static Scheduler scheduler=null;
-	const string targetDirectory="E:\\inetpub\\wwwroot\\CSAHWS\\work\\unfinished";
+	const string targetDirectory="CSAHWS/work/unfinished";
 	protected Scheduler(){}
 
 	public static Scheduler getSchedulerInstance()
@@ -66,7 +66,7 @@ public class Scheduler :IScheduler
 		DataSet dsResults=getDatabaseManager().executeSQL(SQLStatement);
 		try
 		{
-			if (getDatabaseManager().getRecordCount()!=0 && dsResults!=null && dsResults.Tables.Count>0)
+			if (getDatabaseManager().getRecordCount()!=0 && dsResults!=null && dsResults.Tables.Count>0 && dsResults.Tables[0].Rows.Count>0)
 			{
 				// Access the DLL from the first record
 				DLL= (string) dsResults.Tables[0].Rows[0][0];
