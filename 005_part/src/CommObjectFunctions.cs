@@ -207,9 +207,9 @@ public class CommObjectFunctions
 		this.displayStr+=getElement("cpuLoad");
  		
 		this.displayStr+="startProb and noofprobs : ";
-		// Throws if problemList was replaced by something other than an ArrayList or removed,
+		// An ArrayList on the server, an object[] on the client; throws if problemList was removed,
 		// since getElement then returns null.
-		System.Collections.ArrayList list=(System.Collections.ArrayList)getElement("problemList");
+		System.Collections.IEnumerable list=(System.Collections.IEnumerable)getElement("problemList");
 		System.Collections.IEnumerator en=list.GetEnumerator();
 		while(en.MoveNext())
 		{
