@@ -12,5 +12,9 @@ public class AuthenticationTests : WebRoot
 		Assert.True(authentication.verifyUser("bob", "hunter2"));
 		Assert.False(authentication.verifyUser("alice", "hunter2"));
 		Assert.False(authentication.verifyUser("carol", "secret"));
+
+		// Their MD5 digests differ only in bytes above 127.
+		authentication.addUserToFile("dave", "18792");
+		Assert.False(authentication.verifyUser("dave", "81235"));
 	}
 }

@@ -2,6 +2,8 @@ extern alias client;
 
 using System;
 using System.IO;
+using System.Threading;
+using System.Windows.Forms;
 using Xunit;
 using ClientInIE = client::WorkerThread.ClientInIE;
 using ServerInteractionClass = client::WorkerThread.ServerInteractionClass;
@@ -49,5 +51,49 @@ public class ClientTests
 		functions.addElement("problemList", new object[] { 0, -1 });
 		work.parameterList = functions.getObjectArrayList();
 		Assert.StartsWith("No of Problems", Assert.Throws<Exception>(() => new ServerInteractionClass().doClientWork(work)).Message);
+
+		// A call that fails is not taken for a result; here no application type is loaded.
+		Assert.ThrowsAny<Exception>(() => new ServerInteractionClass().invokeMethod(null, null, "startUp", "String"));
+	}
+
+	[Fact]
+	public void AdaptiveWorkStepsTheProgressBarOfTheShownControl()
+	{
+		// doClientWork on the worker thread of "(Adaptive)Do work", with the control on a shown form.
+		ClientInIE control = new ClientInIE();
+		GC.SuppressFinalize(control);
+		Form form = new Form();
+		form.Controls.Add(control);
+		form.Show();
+		ProgressBar progressBar = ClientInIE.progressBar;
+		progressBar.Visible = true;
+		progressBar.Value = progressBar.Maximum;
+		client::CommObjectFunctions functions = new client::CommObjectFunctions();
+		functions.addElement("appName", WebRoot.Project + "primenos/bin/primenos.dll");
+		functions.addElement("problemList", new object[] { 0, 3 });
+		client::nsService.CommObject work = new client::nsService.CommObject();
+		work.parameterList = functions.getObjectArrayList();
+		Exception error = null;
+		Thread worker = new Thread(delegate()
+		{
+			try { new ServerInteractionClass(null, null, control).doClientWork(work); }
+			catch (Exception e) { error = e; }
+		});
+		Control.CheckForIllegalCrossThreadCalls = true;
+		try
+		{
+			worker.Start();
+			while (worker.IsAlive)
+				Application.DoEvents();
+		}
+		finally
+		{
+			Control.CheckForIllegalCrossThreadCalls = false;
+			form.Hide();
+			// The other tests' control has no window.
+			GC.SuppressFinalize(new ClientInIE());
+		}
+		Assert.Null(error);
+		Assert.Equal(3, progressBar.Value);
 	}
 }

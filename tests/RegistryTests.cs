@@ -61,11 +61,18 @@ public class RegistryTests : WebRoot
 		Assert.Equal(new ArrayList { 10, 5 }, DBManager.getNextProblem(appName));
 		DBManager.deleteProblem(appName, 10);
 		Assert.Equal(new ArrayList { 0, 10 }, DBManager.getNextProblem(appName));
+		ArrayList large = new ArrayList(new int[2000]);
+		DBManager.AddToOutStandingWork(appName, 20, large);
+		Assert.Equal(large, DBManager.getNextProblem(appName));
 
 		// Deleting the DLL takes its outstanding work with it.
 		scheduler.addDLL("a.dll");
 		DBManager.executeDeleteQuery("a.dll", "");
 		Assert.Null(DBManager.getNextProblem(appName));
 		Assert.Equal(0, scheduler.getDLLCount());
+
+		// Without a database the delete gives up.
+		Directory.Delete("csahwebservice", true);
+		DBManager.deleteProblem(appName, 0);
 	}
 }

@@ -39,6 +39,7 @@ public class ServiceTests : WebRoot
 		CommObjectFunctions functions = functionsOf(work);
 		Assert.Equal(Path.GetFullPath("CSAHWS/work/unfinished/primenos.dll"), functions.getElement("appName"));
 		Assert.Equal(new ArrayList { 0, 10 }, functions.getElement("problemList"));
+		Assert.Equal(functions.toString(), functions.toString());
 
 		Assert.Equal("Result stored in CSAHWS/work/finished/primenos.0", webService.takeResult(result(work, 1)));
 		Assert.True(File.Exists("CSAHWS/work/finished/primenos.0"));

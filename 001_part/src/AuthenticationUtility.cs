@@ -38,7 +38,7 @@ public class AuthenticationUtility:System.Web.UI.UserControl
         byte[] dataTwo = new byte[50];
         dataTwo = getMD5Hash(dataOne);
 
-        string result = new string(Unicode.GetChars(dataTwo)); 
+        string result = BitConverter.ToString(dataTwo).Replace("-", "");
         return result;
     }
 

@@ -88,7 +88,10 @@ public class ClientManager
 			System.Reflection.MethodInfo methodInfo =type.GetMethod(methodName);
 			logTimeStamp("clientmanager : invokemethod : after getting method :"+methodInfo);
 			if(retType.Equals("void"))
+			{
+				methodInfo.Invoke(sourceObject,argObject);
 				results.Add(-999);
+			}
 			else if(retType.Equals("int"))
 				results.Add((int)methodInfo.Invoke(sourceObject,argObject));
 			else if(retType.Equals("int[]"))
@@ -128,7 +131,7 @@ public class ClientManager
 		string errStr="";
 		try
 		{
-			string dllFileWithPath=Regex.Replace(statusFileWithPath,"status","dll");
+			string dllFileWithPath=Regex.Replace(statusFileWithPath,"status$","dll");
 			string statusFileWithPathMod=Regex.Replace(statusFileWithPath,"unfinished","finished");
 			string dllFileWithPathMod=Regex.Replace(dllFileWithPath,"unfinished","finished");
 			if(File.Exists(dllFileWithPath))
@@ -189,7 +192,7 @@ public class ClientManager
 		object sObject=null;
 		bool objSaveFlag=true;
 		string DLLFileNameWithPath=(string)functions.getElement("appName");
-		string statusFileName=Regex.Replace(DLLFileNameWithPath,"dll","status");
+		string statusFileName=Regex.Replace(DLLFileNameWithPath,"dll$","status");
 		try
 		{
 			//if status file exists, deserialize it
@@ -307,6 +310,7 @@ public class ClientManager
 				}
 				catch(FileNotFoundException fe)
 				{
+					functions.addElement("errMsg","Error in SERVER - ClientManager.generateWork()- FileNotFoundException\n\n"+fe.ToString());
 					objSaveFlag=false;
 					Console.Write("ClientManager: "+fe.ToString());
 				}

@@ -42,7 +42,8 @@ public class DatabaseManager
 				insertStatement = "insert into " + tableName + " (username, DLL,TimeLastAccessed) values (";
 				insertStatement = insertStatement + "'demouser',?,0)";
 				
-				executeSQL(insertStatement, getDLLName(DLLs[tempVar]));
+				if (executeSQL(insertStatement, getDLLName(DLLs[tempVar]))==null)
+					return false;
 			}
 			return true;
 		}
@@ -254,7 +255,7 @@ public class DatabaseManager
 		{
 			OleDbConnection connection = getConnection();
 			string sql = "Select Problem from OutstandingWork where ApplicationName = ? order by Counter";
-			byte[] byt = new byte[4192];
+			byte[] byt;
 			if(connection!=null)
 			{
 				logTimeStamp(sql);
@@ -262,10 +263,17 @@ public class DatabaseManager
 				com1.Parameters.AddWithValue("?", appName ?? "");
 				com1.Connection.Open();
 				OleDbDataReader reader = com1.ExecuteReader();
-				reader.Read();
-				reader.GetBytes(0,0,byt,0,4192);
-				reader.Close();
-				connection.Close();
+				try
+				{
+					reader.Read();
+					byt = new byte[reader.GetBytes(0,0,null,0,0)];
+					reader.GetBytes(0,0,byt,0,byt.Length);
+				}
+				finally
+				{
+					reader.Close();
+					connection.Close();
+				}
 
 				Stream stream = new MemoryStream(byt);
 				stream.Position = 0;
@@ -281,7 +289,7 @@ public class DatabaseManager
 		return problem;
 	}
 
-	public void deleteProblem(string appName, int ProblemNo)
+	public void deleteProblem(string appName, int ProblemNo, int retries = 3)
 	{
 
 		try
@@ -300,7 +308,8 @@ public class DatabaseManager
 		{
 			logTimeStamp(e.Message);
 			logTimeStamp(e.StackTrace);
-			deleteProblem(appName,ProblemNo);
+			if(retries > 0)
+				deleteProblem(appName,ProblemNo,retries-1);
 		}		
 	}
 

@@ -19,7 +19,7 @@ public class Scheduler :IScheduler
 
 	public DatabaseManager getDatabaseManager()
 	{
-		return DatabaseManager.getDBManagerInstance();
+		return DBManager != null ? DBManager : DatabaseManager.getDBManagerInstance();
 	}
 
 	public void setDatabaseManager(DatabaseManager DBManager)
@@ -45,7 +45,8 @@ public class Scheduler :IScheduler
 	{
 		try
 		{
-			getDatabaseManager().loadData(getDLLs());
+			if(!getDatabaseManager().loadData(getDLLs()))
+				return false;
 		}
 		catch(Exception e)
 		{

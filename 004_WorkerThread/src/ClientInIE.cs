@@ -217,10 +217,10 @@ namespace WorkerThread
 		
 		private void WorkerThreadFunction()
 			{
-				this.stopButton.Enabled=true;
+				callOnUIThread(this.stopButton, delegate { this.stopButton.Enabled=true; });
 				ServerInteractionClass serverInteractionClassObj = new ServerInteractionClass(m_EventStopThread, m_EventThreadStopped, this);
 				serverInteractionClassObj.Run();
-				ClientInIE.progressBar.Visible=false;
+				callOnUIThread(ClientInIE.progressBar, delegate { ClientInIE.progressBar.Visible=false; });
 			}
 		
 		public void StopThread()
@@ -267,6 +267,15 @@ namespace WorkerThread
 		public void callProgressBarMethod()
 			{
 				ClientInIE.progressBar.PerformStep();
+			}
+		
+		//Update a control on the thread that made it, from any thread
+		public static void callOnUIThread(Control control, MethodInvoker update)
+			{
+				if (control.InvokeRequired)
+					control.Invoke(update);
+				else
+					update();
 			}
 		
 		//Function to pop messages

@@ -73,7 +73,7 @@ namespace WorkerThread
 
 		private String constructDLLFileNameFromStatusFileName(String statusFileName)
 			{
-				return (""+System.Text.RegularExpressions.Regex.Replace(statusFileName,".status",".dll"));
+				return (""+System.Text.RegularExpressions.Regex.Replace(statusFileName,@"\.status$",".dll"));
 			}
 			
 		public ArrayList invokeMethod(Object sourceObject, Object[] argObject, String methodName, String retType)
@@ -109,6 +109,7 @@ namespace WorkerThread
 				{
 					System.Console.Write("INVOKEMETHOD at ServerInteractionClass: "+exp.ToString());
 					retArr =null;
+					throw;
 				}
 				return retArr;
 				
@@ -314,8 +315,11 @@ namespace WorkerThread
 		
 		logTimeStamp("start prob no = "+(int)problemList[START_PROB]+" no of probs = "+(int)problemList[NO_OF_PROBS]);
 
-		if (ClientInIE.progressBar.Value == ClientInIE.progressBar.Maximum)
-			ClientInIE.progressBar.Value = ClientInIE.progressBar.Minimum;
+		ClientInIE.callOnUIThread(ClientInIE.progressBar, delegate
+		{
+			if (ClientInIE.progressBar.Value == ClientInIE.progressBar.Maximum)
+				ClientInIE.progressBar.Value = ClientInIE.progressBar.Minimum;
+		});
 
 		String updateURL = (String)functions.getElement("appName");
 		logTimeStamp("file name "+updateURL);
@@ -331,7 +335,7 @@ namespace WorkerThread
 			proParamArr[1] = i;
 			invokeMethod(objGetEmail, proParamArr, "setProblem", "int");
 			invokeMethod(objGetEmail, null, "startUp", "String");
-			ClientInIE.progressBar.PerformStep();
+			ClientInIE.callOnUIThread(ClientInIE.progressBar, new MethodInvoker(ClientInIE.progressBar.PerformStep));
 		}
 
 		message = message + "**********after for loop";
@@ -419,7 +423,7 @@ namespace WorkerThread
 				if (m_EventStopThread.WaitOne(0,true))
 				{
 					m_EventThreadStopped.Set();
-					ClientInIE.progressBar.Visible = false;
+					ClientInIE.callOnUIThread(ClientInIE.progressBar, delegate { ClientInIE.progressBar.Visible = false; });
 					break;
 				}
 			}

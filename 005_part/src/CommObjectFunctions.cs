@@ -199,8 +199,7 @@ public class CommObjectFunctions
 	
 	public string toString()
 	{
-		// The text is never reset, so each call appends to the result of earlier calls.
-		displayStr+=getElement("nonce");
+		displayStr=""+getElement("nonce");
 		
 		displayStr+=" \tcpuLoad";
 
