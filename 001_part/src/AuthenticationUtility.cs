@@ -30,7 +30,6 @@ public class AuthenticationUtility:System.Web.UI.UserControl
     private string getPasswordHashString(string password)
     {
         ASCIIEncoding ascii = new ASCIIEncoding();
-        Encoding Unicode = Encoding.ASCII;
 
         byte[] dataOne = new byte[7];
         dataOne = ascii.GetBytes(password);
