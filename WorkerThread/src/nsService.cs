@@ -1,5 +1,5 @@
 // The web reference nsService: the client's proxy of the service at CSAHWS/service.asmx, with the
-// members that the client calls. Its KeyValueObject is the one of 005_part.
+// members that the client calls. Its KeyValueObject is the one of CommObject/.
 using System.Web.Services;
 using System.Web.Services.Protocols;
 using System.Xml.Serialization;
