@@ -271,13 +271,13 @@ public class ClientManager
 					System.Reflection.Assembly assem =	System.Reflection.Assembly.LoadFrom(DLLFile);
 					foreach(System.Type t in assem.GetTypes())
 					{
-						Type[] inter=t.GetInterfaces();
-						if(inter.Length !=0)
+						Type[] interfaces=t.GetInterfaces();
+						if(interfaces.Length !=0)
 						{
-							foreach(Type t1 in inter)
+							foreach(Type interfaceType in interfaces)
 							{
 								logTimeStamp(t.FullName);
-								if(t1.FullName=="IAppInterface")
+								if(interfaceType.FullName=="IAppInterface")
 									logTimeStamp("I am the one!!!");
 							}
 						}

@@ -37,12 +37,12 @@ public class DatabaseManager
 
 		try
 		{
-			for(int tempVar=0;tempVar < DLLs.Length;tempVar++)
+			for(int i=0;i < DLLs.Length;i++)
 			{
 				insertStatement = "insert into " + tableName + " (username, DLL,TimeLastAccessed) values (";
 				insertStatement = insertStatement + "'demouser',?,0)";
 				
-				if (executeSQL(insertStatement, getDLLName(DLLs[tempVar]))==null)
+				if (executeSQL(insertStatement, getDLLName(DLLs[i]))==null)
 					return false;
 			}
 			return true;

@@ -258,9 +258,9 @@ namespace WorkerThread
 		{
 			ClientInIE obj = new ClientInIE();
 			
-			Thread test1 = new Thread(new ThreadStart(obj.WorkerThreadFunction));
-			test1.Name = "Worker Thread Sample";
-			test1.Start();
+			Thread workerThread = new Thread(new ThreadStart(obj.WorkerThreadFunction));
+			workerThread.Name = "Worker Thread Sample";
+			workerThread.Start();
 		}
 		
 		//Uppdate the progress bar

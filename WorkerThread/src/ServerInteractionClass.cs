@@ -284,17 +284,17 @@ namespace WorkerThread
 		
 		private Type getAssemblyType(Assembly Assem)
 			{
-				Type[] Types1;
-				foreach (Type itrTypes in Assem.GetTypes())
+				Type[] interfaces;
+				foreach (Type assemblyType in Assem.GetTypes())
 				{
-					Types1 = itrTypes.GetInterfaces();
-					if (Types1.Length != 0)
+					interfaces = assemblyType.GetInterfaces();
+					if (interfaces.Length != 0)
 					{
-						foreach (Type itrtypes2 in Types1)
+						foreach (Type interfaceType in interfaces)
 						{
-							logTimeStamp(itrTypes.FullName);
-							if (itrtypes2.FullName=="IAppInterface")
-								return (itrTypes);
+							logTimeStamp(assemblyType.FullName);
+							if (interfaceType.FullName=="IAppInterface")
+								return (assemblyType);
 						}
 					}
 				}
@@ -325,7 +325,7 @@ namespace WorkerThread
 		logTimeStamp("file name "+updateURL);
 		String DLLFileName = constructDLLFileNameFromStatusFileName(updateURL);
 
-		object objGetEmail = this.getObjectFromAssembly(DLLFileName);
+		object applicationObject = this.getObjectFromAssembly(DLLFileName);
 		
 		object[] proParamArr = null;
 		for(int i = (int)problemList[START_PROB]; i < (int)problemList[START_PROB]+(int)problemList[NO_OF_PROBS]; i++)
@@ -333,14 +333,14 @@ namespace WorkerThread
 			proParamArr = new object[2];
 			proParamArr[0] = this.getArrayList(problemList);
 			proParamArr[1] = i;
-			invokeMethod(objGetEmail, proParamArr, "setProblem", "int");
-			invokeMethod(objGetEmail, null, "startUp", "String");
+			invokeMethod(applicationObject, proParamArr, "setProblem", "int");
+			invokeMethod(applicationObject, null, "startUp", "String");
 			ClientInIE.callOnUIThread(ClientInIE.progressBar, new MethodInvoker(ClientInIE.progressBar.PerformStep));
 		}
 
 		message = message + "**********after for loop";
 				
-		System.IO.MemoryStream ms = this.serializeObject(objGetEmail);				
+		System.IO.MemoryStream ms = this.serializeObject(applicationObject);				
 			functions.addElement("serArr", ms.ToArray());
 		this.setLoadValue();
 

@@ -31,13 +31,13 @@ public class AuthenticationUtility:System.Web.UI.UserControl
     {
         ASCIIEncoding ascii = new ASCIIEncoding();
 
-        byte[] dataOne = new byte[7];
-        dataOne = ascii.GetBytes(password);
+        byte[] passwordBytes = new byte[7];
+        passwordBytes = ascii.GetBytes(password);
 
-        byte[] dataTwo = new byte[50];
-        dataTwo = getMD5Hash(dataOne);
+        byte[] hash = new byte[50];
+        hash = getMD5Hash(passwordBytes);
 
-        string result = BitConverter.ToString(dataTwo).Replace("-", "");
+        string result = BitConverter.ToString(hash).Replace("-", "");
         return result;
     }
 
@@ -49,7 +49,7 @@ public class AuthenticationUtility:System.Web.UI.UserControl
 		xmldoc.Load(CONFIG_FILE);
 		XmlNodeList xmlnode = xmldoc.SelectSingleNode(XML_NODE_LIST).ChildNodes;
 			
-		foreach(XmlNode user in xmlnode) 
+		foreach(XmlNode credentials in xmlnode) 
 		{
 			XmlElement elem = xmldoc.CreateElement("user");
 			XmlAttribute usr = elem.SetAttributeNode("name", "");
@@ -57,7 +57,7 @@ public class AuthenticationUtility:System.Web.UI.UserControl
             XmlAttribute pas = elem.SetAttributeNode("password", "");
 			pas.Value = pswd;
 			XmlNode root = xmldoc.DocumentElement;
-			user.InsertAfter(elem, user.FirstChild);
+			credentials.InsertAfter(elem, credentials.FirstChild);
 			xmldoc.Save(CONFIG_FILE);
 		}
     }
