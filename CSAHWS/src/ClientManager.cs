@@ -13,7 +13,7 @@ public class ClientManager
 
 			myFileStream.Position=0;
 			System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter=new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-			object obj=(object)formatter.Deserialize(myFileStream);
+			object obj=formatter.Deserialize(myFileStream);
 			myFileStream.Close();
 			return obj;
 		}
@@ -55,7 +55,7 @@ public class ClientManager
 		Stream stream=new MemoryStream(byteArray);
 		stream.Position=0;
 		System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter=new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-		object obj=(object)formatter.Deserialize(stream);
+		object obj=formatter.Deserialize(stream);
 		stream.Close();
 		return obj;
 	}
@@ -111,7 +111,6 @@ public class ClientManager
 		catch(Exception e)
 		{
 			logTimeStamp("Server: ClientManager(): "+e.ToString());
-			results=null;
 			throw new Exception("InvokeMethod : type = "+type+"***************"+e.ToString());
 
 		}
@@ -258,7 +257,6 @@ public class ClientManager
 				{
 					Console.WriteLine("object null");
 					functions.addElement("errMsg","Error in Server: class ClientManager getObjectFromFile()");
-					obj=null;
 					objSaveFlag=false;
 				}
 			}
@@ -292,9 +290,8 @@ public class ClientManager
 					logTimeStamp("after createinstance ");
 					// Invoke functions
 					object[] argObject=new object[2];
-					System.Collections.ArrayList temp=new System.Collections.ArrayList();
 					argObject[0]=functions.getElement("cpuLoad");
-					temp=(System.Collections.ArrayList)functions.getElement("problemList");
+					System.Collections.ArrayList temp=(System.Collections.ArrayList)functions.getElement("problemList");
 					argObject[1]=getArrayItem(temp,NO_OF_PROBS);
 					logTimeStamp("new before invoke");
 					System.Collections.ArrayList results=invokeMethod(sObject,argObject,type,"generateProblem","object");

@@ -77,7 +77,6 @@ public class Scheduler :IScheduler
 		}
 		catch(Exception e)
 		{
-			DLL = "";
 			Console.WriteLine("************"+e.ToString());
 			return "****"+dsResults.Tables[0].Rows[0][0];
 		}		

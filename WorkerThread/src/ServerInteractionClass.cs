@@ -66,14 +66,14 @@ namespace WorkerThread
 				System.Text.RegularExpressions.Regex re = new System.Text.RegularExpressions.Regex("/");
 				String [] strArr = re.Split(fullPath);
 				if (System.Text.RegularExpressions.Regex.Match(fullPath, ".dll").Success)
-					return (""+System.Text.RegularExpressions.Regex.Replace(strArr[strArr.Length-1],".dll",""));
+					return (System.Text.RegularExpressions.Regex.Replace(strArr[strArr.Length-1],".dll",""));
 				else 
-					return (""+System.Text.RegularExpressions.Regex.Replace(strArr[strArr.Length-1],".status",""));				
+					return (System.Text.RegularExpressions.Regex.Replace(strArr[strArr.Length-1],".status",""));				
 			}
 
 		private String constructDLLFileNameFromStatusFileName(String statusFileName)
 			{
-				return (""+System.Text.RegularExpressions.Regex.Replace(statusFileName,@"\.status$",".dll"));
+				return (System.Text.RegularExpressions.Regex.Replace(statusFileName,@"\.status$",".dll"));
 			}
 			
 		public ArrayList invokeMethod(Object sourceObject, Object[] argObject, String methodName, String retType)
@@ -108,7 +108,6 @@ namespace WorkerThread
 				catch (Exception exp)
 				{
 					System.Console.Write("INVOKEMETHOD at ServerInteractionClass: "+exp.ToString());
-					retArr =null;
 					throw;
 				}
 				return retArr;
@@ -131,7 +130,6 @@ namespace WorkerThread
 				try
 				{
 					//***INSTANTIATE WINLOGON COUNTER***
-					this.winLogonCounterSample = new CounterSample();
 					this.winLogonPerfCounter = new PerformanceCounter();
 				
 					winLogonPerfCounter.CategoryName = "Process";
@@ -141,7 +139,6 @@ namespace WorkerThread
 					this.winLogonCounterSample = winLogonPerfCounter.NextSample();
 
 					//***INSTANTIATE IE COUNTER***
-					this.IECounterSample = new CounterSample();
 					this.IEPerfCounter = new PerformanceCounter();
 				
 					IEPerfCounter.CategoryName = "Process";
@@ -151,7 +148,6 @@ namespace WorkerThread
 					this.IECounterSample = IEPerfCounter.NextSample();
 
 					//***INSTANTIATE TOTAL COUNTER***
-					this.totalLoadCounterSample = new CounterSample();
 					this.totalLoadPerfCounter = new PerformanceCounter();
 				
 					totalLoadPerfCounter.CategoryName = "Processor";

@@ -21,9 +21,7 @@ public class AuthenticationUtility:System.Web.UI.UserControl
     private byte[] getMD5Hash(byte[] data)
     {
         MD5 md5 = new MD5CryptoServiceProvider();
-        byte[] result = new byte[50];
-
-        result = md5.ComputeHash(data);
+        byte[] result = md5.ComputeHash(data);
         return result;
     }
 
@@ -31,11 +29,9 @@ public class AuthenticationUtility:System.Web.UI.UserControl
     {
         ASCIIEncoding ascii = new ASCIIEncoding();
 
-        byte[] passwordBytes = new byte[7];
-        passwordBytes = ascii.GetBytes(password);
+        byte[] passwordBytes = ascii.GetBytes(password);
 
-        byte[] hash = new byte[50];
-        hash = getMD5Hash(passwordBytes);
+        byte[] hash = getMD5Hash(passwordBytes);
 
         string result = BitConverter.ToString(hash).Replace("-", "");
         return result;
@@ -56,7 +52,6 @@ public class AuthenticationUtility:System.Web.UI.UserControl
 			usr.Value = newUser;
             XmlAttribute pas = elem.SetAttributeNode("password", "");
 			pas.Value = pswd;
-			XmlNode root = xmldoc.DocumentElement;
 			credentials.InsertAfter(elem, credentials.FirstChild);
 			xmldoc.Save(CONFIG_FILE);
 		}
@@ -66,7 +61,6 @@ public class AuthenticationUtility:System.Web.UI.UserControl
 	{
         XmlDocument xmldoc = new XmlDocument();
 	    xmldoc.Load(CONFIG_FILE);
-	    XmlNode xNode = xmldoc.DocumentElement;
 		
 		XmlNode credNode = xmldoc.SelectSingleNode("configuration/system.web/authentication/forms/credentials");
 		XmlNodeList xmlnode = credNode.ChildNodes;
