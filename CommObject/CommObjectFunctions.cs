@@ -39,8 +39,8 @@ public class CommObjectFunctions
 		System.Collections.ArrayList temp=new System.Collections.ArrayList();
 		
 		// Default problem range, read in toString as start and count: start 0, count 10.
-		temp.Insert( 0, 0 );
-		temp.Insert( 1, 10);
+		temp.Insert( START_PROB, 0 );
+		temp.Insert( NO_OF_PROBS, 10);
 		
 		keyVal.keyObject="problemList";
 		keyVal.valueObject=temp;

@@ -234,7 +234,7 @@ public class ClientManager
 							{
 								logTimeStamp("list is not null");
 								functions.addElement("problemList", outStandingWork);
-								int ProblemNo = (int)outStandingWork[0];
+								int ProblemNo = (int)outStandingWork[START_PROB];
 								Scheduler.getSchedulerInstance().getDatabaseManager().updateCounter(DLLFileNameWithPath, ProblemNo);						//update its problem counter
 							}
 						}							
